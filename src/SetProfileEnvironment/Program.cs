@@ -24,7 +24,7 @@ namespace SetProfileEnvironment
                 
 
 
-                var list = DirectorySearch(@"C:\Windows\Microsoft.Net");
+                var list = DirectorySearch(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "Microsoft.Net"));
 
 
 
@@ -86,7 +86,7 @@ namespace SetProfileEnvironment
         }
 
         static IEnumerable<string> DirectorySearch(string path){
-            var filesReturn = Directory.GetFiles(path).Where(f => f.Equals(path+ @"\machine.config", StringComparison.CurrentCultureIgnoreCase)).ToList();
+            var filesReturn = Directory.GetFiles(path).Where(f => f.Equals(Path.Combine(path, "machine.config"), StringComparison.CurrentCultureIgnoreCase)).ToList();
 
 
             foreach (string subDir in Directory.GetDirectories(path))
