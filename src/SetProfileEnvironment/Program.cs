@@ -44,11 +44,11 @@ namespace SetProfileEnvironment
                     {
                         appSettingsList = doc.CreateElement("appSettings");
 
-                        var configSession = doc.SelectSingleNode("//configuration/configSections");
-                        if (object.ReferenceEquals(configSession, null))
+                        var configSections = doc.SelectSingleNode("//configuration/configSections");
+                        if (object.ReferenceEquals(configSections, null))
                             throw new Exception("Unable to find configSections");
 
-                        configSession.ParentNode.InsertAfter(appSettingsList, configSession);
+                        configSections.ParentNode.InsertAfter(appSettingsList, configSections);
                     }
 
                     var appEnv = appSettingsList.SelectSingleNode("add[@key='Environment']");
