@@ -39,19 +39,19 @@ namespace SetProfileEnvironment
                         throw new Exception("Unable to find root element");
 
 
-                    var appSettingsList = root.SelectSingleNode("//configuration/appSettings");
-                    if (object.ReferenceEquals(appSettingsList, null))
+                    var appSettings = root.SelectSingleNode("//configuration/appSettings");
+                    if (object.ReferenceEquals(appSettings, null))
                     {
-                        appSettingsList = doc.CreateElement("appSettings");
+                        appSettings = doc.CreateElement("appSettings");
 
                         var configSections = doc.SelectSingleNode("//configuration/configSections");
                         if (object.ReferenceEquals(configSections, null))
                             throw new Exception("Unable to find configSections");
 
-                        configSections.ParentNode.InsertAfter(appSettingsList, configSections);
+                        configSections.ParentNode.InsertAfter(appSettings, configSections);
                     }
 
-                    var appEnv = appSettingsList.SelectSingleNode("add[@key='Environment']");
+                    var appEnv = appSettings.SelectSingleNode("add[@key='Environment']");
                     if (object.ReferenceEquals(appEnv, null))
                     {
                         appEnv = doc.CreateElement("add");
@@ -62,7 +62,7 @@ namespace SetProfileEnvironment
                         XmlAttribute attributevalue = doc.CreateAttribute("value");
                         appEnv.Attributes.Append(attributevalue);
 
-                        appSettingsList.AppendChild(appEnv);
+                        appSettings.AppendChild(appEnv);
                     }
                     appEnv.Attributes["value"].Value = args[0];
 
